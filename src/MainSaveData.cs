@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Soomla.Store;
-using SaveDataManager;
+using static SaveDataManager;
 
 /// <summary>
 /// Persists progress through the PartialStore Load/Save pair; counters are kept as XorInt so the
