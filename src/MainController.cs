@@ -1490,6 +1490,7 @@ public class MainController : MyBehaviour {
     void UpdateIAPCurrencyAndItemText(){
         if(!IAPPanelButtonInited){
             InitIAPPanel();
+            IAPPanelButtonInited = true;
         }
 
         if(text_CurrentCurrency == null){

@@ -143,6 +143,7 @@ namespace UnityEngine {
 		internal readonly List<Component> components = new List<Component>();
 		internal bool activeSelf_ = true;
 		Transform _transform;
+		static readonly HashSet<Type> adding = new HashSet<Type>();
 
 		public GameObject() : this("New Game Object") {
 		}
@@ -226,12 +227,15 @@ namespace UnityEngine {
 		public T AddComponent<T>() where T : Component {
 			return (T)AddComponent(typeof(T));
 		}
+		// Required types come first; a type already being added (two types that require each other) is not added twice.
 		public Component AddComponent(Type type) {
+			adding.Add(type);
 			foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true)) {
 				foreach (var required in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 }) {
-					if (required != null && GetComponent(required) == null) AddComponent(required);
+					if (required != null && !adding.Contains(required) && GetComponent(required) == null) AddComponent(required);
 				}
 			}
+			adding.Remove(type);
 			if (typeof(Transform).IsAssignableFrom(type)) return _transform;
 			var c = (Component)Activator.CreateInstance(type, true);
 			Attach(c);
