@@ -102,7 +102,7 @@ namespace UnityEngine {
 			for (Type t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType) {
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
 					if (f.IsInitOnly) continue;
-					bool serialized = f.IsPublic ? !f.IsNotSerialized : f.IsDefined(typeof(SerializeField), true);
+					bool serialized = f.IsPublic ? (f.Attributes & FieldAttributes.NotSerialized) == 0 : f.IsDefined(typeof(SerializeField), true);
 					if (!engine && !serialized) continue;
 					f.SetValue(to, CopyValue(f.GetValue(from), map));
 				}
@@ -409,7 +409,7 @@ namespace UnityEngine {
 				if (enabled_ == value) return;
 				enabled_ = value;
 				var mb = this as MonoBehaviour;
-				if (mb == null || !mb.awoken || PlayerLoop.loading || !gameObject.activeInHierarchy) return;
+				if (mb == null || !mb.loopAwoken || PlayerLoop.loading || !gameObject.activeInHierarchy) return;
 				PlayerLoop.Call(mb, value ? "OnEnable" : "OnDisable");
 			}
 		}
@@ -420,9 +420,9 @@ namespace UnityEngine {
 	}
 
 	public class MonoBehaviour : Behaviour {
-		internal bool awoken;
-		internal bool started;
-		internal readonly List<Coroutine> coroutines = new List<Coroutine>();
+		internal bool loopAwoken;
+		internal bool loopStarted;
+		internal readonly List<Coroutine> loopCoroutines = new List<Coroutine>();
 
 		public Coroutine StartCoroutine(IEnumerator routine) {
 			return PlayerLoop.StartCoroutine(this, routine, null);
@@ -433,12 +433,12 @@ namespace UnityEngine {
 			return PlayerLoop.StartCoroutine(this, (IEnumerator)m.Invoke(this, null), methodName);
 		}
 		public void StopCoroutine(IEnumerator routine) {
-			foreach (var c in coroutines.ToArray()) {
+			foreach (var c in loopCoroutines.ToArray()) {
 				if (c.routine == routine) PlayerLoop.Finish(c);
 			}
 		}
 		public void StopCoroutine(string methodName) {
-			foreach (var c in coroutines.ToArray()) {
+			foreach (var c in loopCoroutines.ToArray()) {
 				if (c.methodName == methodName) PlayerLoop.Finish(c);
 			}
 		}
@@ -446,7 +446,7 @@ namespace UnityEngine {
 			if (coroutine != null) PlayerLoop.Finish(coroutine);
 		}
 		public void StopAllCoroutines() {
-			foreach (var c in coroutines.ToArray()) PlayerLoop.Finish(c);
+			foreach (var c in loopCoroutines.ToArray()) PlayerLoop.Finish(c);
 		}
 	}
 
@@ -590,13 +590,13 @@ namespace UnityEngine {
 
 			var behaviours = ActiveBehaviours();
 			foreach (var mb in behaviours) {
-				if (!mb.started && mb.isActiveAndEnabled) {
-					mb.started = true;
+				if (!mb.loopStarted && mb.isActiveAndEnabled) {
+					mb.loopStarted = true;
 					Call(mb, "Start");
 				}
 			}
 			foreach (var mb in ActiveBehaviours()) {
-				if (mb.started && mb.isActiveAndEnabled) Call(mb, "Update");
+				if (mb.loopStarted && mb.isActiveAndEnabled) Call(mb, "Update");
 			}
 			foreach (var co in running.ToArray()) {
 				if (co.done || co.yieldFrame == Time.frameCount) continue;
@@ -608,7 +608,7 @@ namespace UnityEngine {
 				}
 			}
 			foreach (var mb in ActiveBehaviours()) {
-				if (mb.started && mb.isActiveAndEnabled) Call(mb, "LateUpdate");
+				if (mb.loopStarted && mb.isActiveAndEnabled) Call(mb, "LateUpdate");
 			}
 			DestroyPending();
 			foreach (var co in running.ToArray()) {
@@ -616,7 +616,7 @@ namespace UnityEngine {
 			}
 			GUI.BeginFrame();
 			foreach (var mb in ActiveBehaviours()) {
-				if (mb.started && mb.isActiveAndEnabled) Call(mb, "OnGUI");
+				if (mb.loopStarted && mb.isActiveAndEnabled) Call(mb, "OnGUI");
 			}
 			DestroyPending();
 		}
@@ -709,8 +709,8 @@ namespace UnityEngine {
 			}
 		}
 		internal static void Wake(MonoBehaviour mb) {
-			if (!mb.awoken) {
-				mb.awoken = true;
+			if (!mb.loopAwoken) {
+				mb.loopAwoken = true;
 				Call(mb, "Awake");
 			}
 			if (mb.enabled_ && !mb.destroyed && mb.gameObject.activeInHierarchy) Call(mb, "OnEnable");
@@ -721,7 +721,7 @@ namespace UnityEngine {
 			foreach (var c in go.components.ToArray()) {
 				var mb = c as MonoBehaviour;
 				if (mb == null || mb.destroyed) continue;
-				if (mb.awoken && mb.enabled_) Call(mb, "OnDisable");
+				if (mb.loopAwoken && mb.enabled_) Call(mb, "OnDisable");
 				mb.StopAllCoroutines();
 			}
 			foreach (var child in go.transform.children.ToArray()) {
@@ -744,7 +744,7 @@ namespace UnityEngine {
 				} else {
 					var mb = obj as MonoBehaviour;
 					if (mb != null) {
-						if (mb.awoken && mb.enabled_ && mb.gameObject.activeInHierarchy) Call(mb, "OnDisable");
+						if (mb.loopAwoken && mb.enabled_ && mb.gameObject.activeInHierarchy) Call(mb, "OnDisable");
 						mb.StopAllCoroutines();
 						Call(mb, "OnDestroy");
 					}
@@ -758,7 +758,7 @@ namespace UnityEngine {
 				var mb = c as MonoBehaviour;
 				if (mb != null && !mb.destroyed) {
 					mb.StopAllCoroutines();
-					if (mb.awoken && !loading) Call(mb, "OnDestroy");
+					if (mb.loopAwoken && !loading) Call(mb, "OnDestroy");
 				}
 				c.destroyed = true;
 			}
@@ -772,7 +772,7 @@ namespace UnityEngine {
 				return null;
 			}
 			var co = new Coroutine { owner = owner, routine = routine, methodName = methodName };
-			owner.coroutines.Add(co);
+			owner.loopCoroutines.Add(co);
 			running.Add(co);
 			Advance(co);
 			return co;
@@ -801,7 +801,7 @@ namespace UnityEngine {
 		internal static void Finish(Coroutine co) {
 			co.done = true;
 			running.Remove(co);
-			co.owner.coroutines.Remove(co);
+			co.owner.loopCoroutines.Remove(co);
 		}
 
 		internal static MethodInfo FindMethod(Type type, string name, int parameterCount) {
