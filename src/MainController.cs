@@ -1485,12 +1485,12 @@ public class MainController : MyBehaviour {
             }
 
         } // end for
+        IAPPanelButtonInited = true;
     }
 
     void UpdateIAPCurrencyAndItemText(){
         if(!IAPPanelButtonInited){
             InitIAPPanel();
-            IAPPanelButtonInited = true;
         }
 
         if(text_CurrentCurrency == null){
