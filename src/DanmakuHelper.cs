@@ -148,7 +148,7 @@ public class DanmakuHelper
 				data.sec = rs.sec;
 				data.textComponent.text = rs.body;
 
-				sydx++;
+				if(i != 0) sydx++; // the first pass opens no group for the first line
 				cmdx = 0;
 			}
 

@@ -184,7 +184,7 @@ public class DanmakuText : StageSequenceWithFader {
 				content.textComponent.text = parser.body;
 				
 				// セクション++
-				sectionIdx++;
+				if(idx != 0) sectionIdx++; // the first pass opens no section for the first line
 				sectionIdx2 = 0;
 			}
 
