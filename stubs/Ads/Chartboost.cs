@@ -21,9 +21,7 @@ namespace ChartboostSDK {
 	}
 
 	public enum CBImpressionError {
-		Internal,
 		InternetUnavailable,
-		NoAdFound,
 	}
 
 	public static class Chartboost {

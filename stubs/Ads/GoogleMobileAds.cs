@@ -2,7 +2,6 @@
 // its Builder, BannerView, InterstitialAd. Nothing is shown: each prints what it would show. An interstitial loads
 // while online; a shown one closes again at once (AdClosed).
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace GoogleMobileAds.Api {
@@ -11,22 +10,13 @@ namespace GoogleMobileAds.Api {
 	}
 
 	public class AdRequest {
-		public readonly List<string> TestDevices;
-
-		AdRequest(List<string> testDevices) {
-			TestDevices = testDevices;
-		}
-
 		public class Builder {
-			readonly List<string> testDevices = new List<string>();
-
 			public Builder AddTestDevice(string deviceId) {
-				testDevices.Add(deviceId);
 				return this;
 			}
 
 			public AdRequest Build() {
-				return new AdRequest(new List<string>(testDevices));
+				return new AdRequest();
 			}
 		}
 	}

@@ -3,10 +3,10 @@
 using UnityEngine;
 
 public static class IMobileSdkAdsUnityPlugin {
-	public enum ImobileSdkAdsInlineAdOrientation { Auto, Portrait, Landscape }
-	public enum AdType { Inline, FullScreen }
-	public enum AdAlignPosition { Left, Center, Right }
-	public enum AdValignPosition { Top, Middle, Bottom }
+	public enum ImobileSdkAdsInlineAdOrientation { Auto, Portrait }
+	public enum AdType { Inline }
+	public enum AdAlignPosition { Center }
+	public enum AdValignPosition { Top }
 
 	public static ImobileSdkAdsInlineAdOrientation inlinieAdOrientation = ImobileSdkAdsInlineAdOrientation.Auto;
 

@@ -5,21 +5,17 @@ using System.Collections.Generic;
 
 namespace Soomla.Store {
 	public interface IStoreAssets {
-		int GetVersion();
 		VirtualCurrency[] GetCurrencies();
 		VirtualGood[] GetGoods();
 		VirtualCurrencyPack[] GetCurrencyPacks();
-		VirtualCategory[] GetCategories();
 	}
 
 	public abstract class VirtualItem {
-		public string Name;
 		public string Description;
 		public string ItemId;
 		public string ID { get { return ItemId; } }
 
 		protected VirtualItem(string name, string description, string itemId) {
-			Name = name;
 			Description = description;
 			ItemId = itemId;
 		}
@@ -35,7 +31,6 @@ namespace Soomla.Store {
 
 		protected PurchasableVirtualItem(string name, string description, string itemId, PurchaseType purchaseType) : base(name, description, itemId) {
 			PurchaseType = purchaseType;
-			purchaseType.AssociatedItem = this;
 		}
 	}
 
@@ -71,17 +66,11 @@ namespace Soomla.Store {
 	}
 
 	public class VirtualCategory {
-		public string Name;
-		public List<string> GoodItemIds;
-
 		public VirtualCategory(string name, List<string> goodItemIds) {
-			Name = name;
-			GoodItemIds = goodItemIds;
 		}
 	}
 
 	public abstract class PurchaseType {
-		public PurchasableVirtualItem AssociatedItem;
 	}
 
 	/// <summary>Bought with real money through the billing stand-in (SoomlaStore.billingAnswersPaid).</summary>
@@ -125,11 +114,9 @@ namespace Soomla.Store {
 
 	public abstract class Reward {
 		public string ID;
-		public string Name;
 
 		protected Reward(string id, string name) {
 			ID = id;
-			Name = name;
 		}
 
 		/// <summary>Given once: kept in the store's saved data.</summary>

@@ -31,9 +31,6 @@ namespace UnityEngine {
 		public static bool operator !=(Object a, Object b) {
 			return !(a == b);
 		}
-		public static implicit operator bool(Object o) {
-			return o != null;
-		}
 		public override bool Equals(object o) {
 			return ReferenceEquals(this, o);
 		}
@@ -47,12 +44,6 @@ namespace UnityEngine {
 
 		public static T Instantiate<T>(T original) where T : Object {
 			return (T)Instantiate((Object)original, null);
-		}
-		public static T Instantiate<T>(T original, Transform parent) where T : Object {
-			return (T)Instantiate((Object)original, parent);
-		}
-		public static Object Instantiate(Object original) {
-			return Instantiate(original, null);
 		}
 		public static Object Instantiate(Object original, Transform parent) {
 			GameObject source = original as GameObject;
@@ -145,8 +136,6 @@ namespace UnityEngine {
 		Transform _transform;
 		static readonly HashSet<Type> adding = new HashSet<Type>();
 
-		public GameObject() : this("New Game Object") {
-		}
 		public GameObject(string name) : this(name, true) {
 		}
 		public GameObject(string name, params Type[] components) : this(name, true) {
@@ -231,9 +220,8 @@ namespace UnityEngine {
 		public Component AddComponent(Type type) {
 			adding.Add(type);
 			foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true)) {
-				foreach (var required in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 }) {
-					if (required != null && !adding.Contains(required) && GetComponent(required) == null) AddComponent(required);
-				}
+				var required = rc.m_Type0;
+				if (required != null && !adding.Contains(required) && GetComponent(required) == null) AddComponent(required);
 			}
 			adding.Remove(type);
 			if (typeof(Transform).IsAssignableFrom(type)) return _transform;
@@ -294,26 +282,10 @@ namespace UnityEngine {
 		}
 		public override string name {
 			get { return gameObject.name; }
-			set { gameObject.name = value; }
 		}
 
 		public T GetComponent<T>() {
 			return gameObject.GetComponent<T>();
-		}
-		public Component GetComponent(Type type) {
-			return gameObject.GetComponent(type);
-		}
-		public T[] GetComponents<T>() {
-			return gameObject.GetComponents<T>();
-		}
-		public T GetComponentInChildren<T>(bool includeInactive = false) {
-			return gameObject.GetComponentInChildren<T>(includeInactive);
-		}
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false) {
-			return gameObject.GetComponentsInChildren<T>(includeInactive);
-		}
-		public void SendMessage(string methodName, object value = null) {
-			gameObject.SendMessage(methodName, value);
 		}
 	}
 
@@ -325,18 +297,10 @@ namespace UnityEngine {
 		public Vector3 localScale { get; set; } = Vector3.one;
 		public Vector3 localEulerAngles { get; set; }
 
-		public Vector3 position {
-			get { return _parent == null ? localPosition : _parent.position + localPosition; }
-		}
-
 		public Transform parent {
 			get { return _parent; }
-			set { SetParent(value); }
 		}
 
-		public void SetParent(Transform p) {
-			SetParent(p, true);
-		}
 		// World positions are not kept: the stand-in places by local coordinates only.
 		public void SetParent(Transform p, bool worldPositionStays) {
 			bool was = gameObject.activeInHierarchy;
@@ -373,9 +337,6 @@ namespace UnityEngine {
 		public Transform GetChild(int index) {
 			return children[index];
 		}
-		public int GetSiblingIndex() {
-			return _parent == null ? 0 : _parent.children.IndexOf(this);
-		}
 
 		public void Rotate(float x, float y, float z) {
 			localEulerAngles = localEulerAngles + new Vector3(x, y, z);
@@ -388,7 +349,7 @@ namespace UnityEngine {
 
 	public class RectTransform : Transform {
 		public Vector2 sizeDelta { get; set; }
-		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+		public Vector2 pivot { get; } = new Vector2(0.5f, 0.5f);
 
 		public Vector2 anchoredPosition {
 			get { return new Vector2(localPosition.x, localPosition.y); }
@@ -442,18 +403,12 @@ namespace UnityEngine {
 				if (c.methodName == methodName) PlayerLoop.Finish(c);
 			}
 		}
-		public void StopCoroutine(Coroutine coroutine) {
-			if (coroutine != null) PlayerLoop.Finish(coroutine);
-		}
 		public void StopAllCoroutines() {
 			foreach (var c in loopCoroutines.ToArray()) PlayerLoop.Finish(c);
 		}
 	}
 
-	public class YieldInstruction {
-	}
-
-	public sealed class Coroutine : YieldInstruction {
+	public sealed class Coroutine {
 		internal MonoBehaviour owner;
 		internal IEnumerator routine;
 		internal string methodName;
@@ -463,23 +418,20 @@ namespace UnityEngine {
 		internal int yieldFrame;
 	}
 
-	public sealed class WaitForSeconds : YieldInstruction {
+	public sealed class WaitForSeconds {
 		internal float seconds;
 		public WaitForSeconds(float seconds) {
 			this.seconds = seconds;
 		}
 	}
 
-	public sealed class WaitForEndOfFrame : YieldInstruction {
+	public sealed class WaitForEndOfFrame {
 	}
 
 	public static class Time {
 		public static float time { get; internal set; }
 		public static float deltaTime { get; internal set; }
 		public static int frameCount { get; internal set; }
-		public static float unscaledTime {
-			get { return time; }
-		}
 	}
 
 	public static class Input {
@@ -487,9 +439,6 @@ namespace UnityEngine {
 
 		public static bool GetMouseButtonDown(int button) {
 			return button == 0 && down;
-		}
-		public static bool GetMouseButton(int button) {
-			return button == 0 && held;
 		}
 		public static bool GetMouseButtonUp(int button) {
 			return button == 0 && up;

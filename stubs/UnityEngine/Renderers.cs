@@ -28,12 +28,10 @@ namespace UnityEngine {
 		public AudioClip clip;
 		public float volume = 1;
 		public float pitch = 1;
-		public bool loop;
 		bool playing;
 
 		public bool isPlaying { get { return playing; } }
 		public void Play() { playing = true; }
-		public void Stop() { playing = false; }
 	}
 
 	/// <summary>No simulation: Play emits (one live particle), Stop ends emission and its particles, Clear removes the particles.</summary>
@@ -59,7 +57,5 @@ namespace UnityEngine {
 
 	public class CanvasGroup : Component {
 		public float alpha = 1;
-		public bool interactable = true;
-		public bool blocksRaycasts = true;
 	}
 }

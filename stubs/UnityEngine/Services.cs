@@ -51,14 +51,6 @@ namespace UnityEngine {
 		public static void SetInt(string key, int value) { Set(key, value); }
 		public static void SetString(string key, string value) { Set(key, value); }
 
-		public static void DeleteAll() {
-			Store().Clear();
-			File.Delete(FilePath);
-		}
-
-		/// <summary>Every change is already on disk.</summary>
-		public static void Save() {
-		}
 	}
 
 	public static class Application {
@@ -123,7 +115,6 @@ namespace UnityEngine {
 			this.data = data;
 		}
 
-		public byte[] bytes { get { return data; } }
 		public string text { get { return new StreamReader(new MemoryStream(data), Encoding.UTF8, true).ReadToEnd(); } }
 	}
 
@@ -136,7 +127,6 @@ namespace UnityEngine {
 	}
 
 	public class Font : Object {
-		public Font(string name) { this.name = name; }
 	}
 
 	public class Material : Object {
@@ -152,12 +142,7 @@ namespace UnityEngine {
 			offsets = new Dictionary<string, Vector2>(source.offsets);
 		}
 
-		public Vector2 mainTextureOffset {
-			get { return GetTextureOffset("_MainTex"); }
-			set { SetTextureOffset("_MainTex", value); }
-		}
 		public void SetTextureOffset(string propertyName, Vector2 offset) { offsets[propertyName] = offset; }
-		public Vector2 GetTextureOffset(string propertyName) { Vector2 v; return offsets.TryGetValue(propertyName, out v) ? v : Vector2.zero; }
 	}
 
 	public class ScriptableObject : Object {
@@ -170,9 +155,7 @@ namespace UnityEngine {
 		volatile bool done;
 		byte[] data;
 
-		public string error;
 		public bool isDone { get { return done; } }
-		public byte[] bytes { get { return data; } }
 		public string text { get { return data == null ? "" : new StreamReader(new MemoryStream(data), Encoding.UTF8, true).ReadToEnd(); } }
 
 		public WWW(string url) {
@@ -181,12 +164,8 @@ namespace UnityEngine {
 					try {
 						using (var res = await client.GetAsync(url)) {
 							data = await res.Content.ReadAsByteArrayAsync();
-							if (!res.IsSuccessStatusCode) {
-								error = (int)res.StatusCode + " " + res.ReasonPhrase;
-							}
 						}
-					} catch (Exception e) {
-						error = e.Message;
+					} catch (Exception) {
 					}
 					done = true;
 				});
@@ -194,8 +173,7 @@ namespace UnityEngine {
 			}
 			try {
 				data = File.ReadAllBytes(url.StartsWith("file://") ? new Uri(url).LocalPath : url);
-			} catch (Exception e) {
-				error = e.Message;
+			} catch (Exception) {
 			}
 			done = true;
 		}

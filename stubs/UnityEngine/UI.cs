@@ -11,8 +11,6 @@ namespace UnityEngine.Events {
 		List<UnityAction> calls = new List<UnityAction>();
 
 		public void AddListener(UnityAction call) { calls.Add(call); }
-		public void RemoveListener(UnityAction call) { calls.Remove(call); }
-		public void RemoveAllListeners() { calls.Clear(); }
 		public void Invoke() {
 			foreach (var call in calls.ToArray()) {
 				call();
@@ -20,12 +18,10 @@ namespace UnityEngine.Events {
 		}
 	}
 
-	public abstract class UnityEvent<T0> {
+	public class UnityEvent<T0> {
 		List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
 
 		public void AddListener(UnityAction<T0> call) { calls.Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { calls.Remove(call); }
-		public void RemoveAllListeners() { calls.Clear(); }
 		public void Invoke(T0 arg0) {
 			foreach (var call in calls.ToArray()) {
 				call(arg0);
@@ -43,29 +39,22 @@ namespace UnityEngine.EventSystems {
 	public class PointerEventData : BaseEventData {
 	}
 
-	public interface IEventSystemHandler {
-	}
-
-	public interface IPointerDownHandler : IEventSystemHandler {
+	public interface IPointerDownHandler {
 		void OnPointerDown(PointerEventData eventData);
 	}
 
-	public interface IPointerClickHandler : IEventSystemHandler {
+	public interface IPointerClickHandler {
 		void OnPointerClick(PointerEventData eventData);
 	}
 
 	public enum EventTriggerType {
-		PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick, Drag, Drop, Scroll, UpdateSelected,
-		Select, Deselect, Move, InitializePotentialDrag, BeginDrag, EndDrag, Submit, Cancel
+		PointerDown, PointerClick
 	}
 
 	public class EventTrigger : MonoBehaviour, IPointerDownHandler, IPointerClickHandler {
-		public class TriggerEvent : UnityEvent<BaseEventData> {
-		}
-
 		public class Entry {
 			public EventTriggerType eventID = EventTriggerType.PointerClick;
-			public TriggerEvent callback = new TriggerEvent();
+			public UnityEvent<BaseEventData> callback = new UnityEvent<BaseEventData>();
 		}
 
 		public List<Entry> triggers = new List<Entry>();
@@ -103,8 +92,6 @@ namespace UnityEngine.UI {
 
 	public struct SpriteState {
 		public Sprite highlightedSprite;
-		public Sprite pressedSprite;
-		public Sprite disabledSprite;
 	}
 
 	public class Selectable : Behaviour {
@@ -114,10 +101,7 @@ namespace UnityEngine.UI {
 	}
 
 	public class Button : Selectable, IPointerClickHandler {
-		public class ButtonClickedEvent : UnityEvent {
-		}
-
-		public ButtonClickedEvent onClick = new ButtonClickedEvent();
+		public UnityEvent onClick = new UnityEvent();
 
 		public virtual void OnPointerClick(PointerEventData eventData) {
 			if (interactable) {
