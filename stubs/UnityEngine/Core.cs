@@ -38,10 +38,6 @@ namespace UnityEngine {
 			return base.GetHashCode();
 		}
 
-		internal Object ShallowCopy() {
-			return (Object)MemberwiseClone();
-		}
-
 		public static T Instantiate<T>(T original) where T : Object {
 			return (T)Instantiate((Object)original, null);
 		}
@@ -104,7 +100,6 @@ namespace UnityEngine {
 			if (value is Object) {
 				Object mapped;
 				if (map.TryGetValue((Object)value, out mapped)) return mapped;
-				if (value is Material) return ((Object)value).ShallowCopy();
 				return value;
 			}
 			if (value is IList && value.GetType().IsGenericType) {
