@@ -56,7 +56,9 @@ namespace Host {
 
 			// Main object
 			mc.debugMode = o.debugMode;
-			mc.debugLanguage = o.language;
+			mc.debugLanguage = o.debugLanguage ?? o.language;
+			mc.instantLevelupMode = o.instantLevelupMode;
+			mc.lastForceReset = o.lastForceReset;
 			mc.iOSAppAppleId = 123456789;
 			mc.androidPackage = "net.example.monsterfeeder";
 			mc.item1Serials = new List<string> { "BOOST1-EMBEDDED" };
@@ -591,6 +593,9 @@ namespace Host {
 			if (audio != null && audio.clip != null) sb.Append(" audio=").Append(audio.clip.name).Append(audio.isPlaying ? " playing" : " stopped").Append(" vol=").Append(audio.volume.ToString("0.00"));
 			var ps = go.GetComponent<ParticleSystem>();
 			if (ps != null) sb.Append(ps.isPlaying ? " particles playing" : " particles stopped");
+			var alphas = go.GetComponent<DebugCharaTransparentCheck>();
+			if (alphas != null) sb.Append(" creature alphas=").Append(string.Join(",", Array.ConvertAll(new[] { alphas.c1, alphas.c2, alphas.c3,
+				alphas.c4, alphas.c5, alphas.c6, alphas.c7, alphas.c8, alphas.c9, alphas.c10 }, a => a.ToString("0.00"))));
 			sb.Append('\n');
 			foreach (Transform child in go.transform) Describe(child.gameObject, depth + 1, sb);
 		}

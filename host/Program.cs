@@ -10,7 +10,7 @@ namespace Host {
 	/// in real time and applies the player's commands, read from standard input, between frames.
 	/// </summary>
 	public static class Program {
-		const string Usage = "usage: host [i18n] [--save DIR] [--lang English|Japanese] [--debug] [--admode AdMob|IMobileOnly|NendOnly] [--adtest]"
+		const string Usage = "usage: host [i18n] [--save DIR] [--lang English|Japanese] [--debug] [--debuglang English|Japanese] [--instantlevelup] [--lastforcereset] [--admode AdMob|IMobileOnly|NendOnly] [--adtest]"
 			+ " [--respawn Ver0_1_0_firstTest|Ver1_0_0|Ver2_0_0] [--defs URL] [--news URL]";
 		const string Help = "commands: wait SECONDS | tap PATH | hold SECONDS | type PATH TEXT | show [PATH] | page MESSAGE"
 			+ " | pause | resume | offline | online | quit";
@@ -30,6 +30,9 @@ namespace Host {
 						case "--save": o.saveDir = args[++i]; break;
 						case "--lang": o.language = Enum.Parse<SystemLanguage>(args[++i]); break;
 						case "--debug": o.debugMode = true; break;
+						case "--debuglang": o.debugLanguage = Enum.Parse<SystemLanguage>(args[++i]); break;
+						case "--instantlevelup": o.instantLevelupMode = true; break;
+						case "--lastforcereset": o.lastForceReset = true; break;
 						case "--admode": o.adMode = Enum.Parse<AdManager.AdMode>(args[++i]); break;
 						case "--adtest": o.adTestMode = true; break;
 						case "--respawn": o.respawnLogic = Enum.Parse<SceneOptions.RespawnLogicType>(args[++i]); break;

@@ -14,6 +14,12 @@ namespace Host {
 		/// <summary>Application.systemLanguage and MainController.debugLanguage.</summary>
 		public SystemLanguage language = SystemLanguage.English;
 		public bool debugMode;
+		/// <summary>MainController.debugLanguage; null: the language above.</summary>
+		public SystemLanguage? debugLanguage;
+		/// <summary>MainController.instantLevelupMode (debug mode: one meal levels up).</summary>
+		public bool instantLevelupMode;
+		/// <summary>MainController.lastForceReset (the ending chains with the level-0 scene and level 1).</summary>
+		public bool lastForceReset;
 		public AdManager.AdMode adMode = AdManager.AdMode.AdMob;
 		/// <summary>The AdMode's test mode (AdManager.imobileTestAdMode and nendTestAdMode).</summary>
 		public bool adTestMode;

@@ -409,7 +409,7 @@ namespace UnityEngine {
 		internal string methodName;
 		internal bool done;
 		internal object waitFor;
-		internal float resumeAt;
+		internal float waitStart;
 		internal int yieldFrame;
 	}
 
@@ -546,7 +546,7 @@ namespace UnityEngine {
 				if (co.done || co.yieldFrame == Time.frameCount) continue;
 				var w = co.waitFor;
 				if (w == null
-					|| (w is WaitForSeconds && Time.time >= co.resumeAt - 0.0001f)
+					|| (w is WaitForSeconds && Time.time - co.waitStart >= ((WaitForSeconds)w).seconds)
 					|| (w is Coroutine && ((Coroutine)w).done)) {
 					Advance(co);
 				}
@@ -738,7 +738,7 @@ namespace UnityEngine {
 			var w = co.routine.Current;
 			co.yieldFrame = Time.frameCount;
 			if (w is IEnumerator) w = StartCoroutine(co.owner, (IEnumerator)w, null);
-			if (w is WaitForSeconds) co.resumeAt = Time.time + ((WaitForSeconds)w).seconds;
+			if (w is WaitForSeconds) co.waitStart = Time.time;
 			co.waitFor = w;
 		}
 
