@@ -246,6 +246,7 @@ public class DanmakuHelper
 
 			var t = item.go;
 			if(item.sec > deltaSec){
+				allFinished = false;
 				continue;
 			}
 			

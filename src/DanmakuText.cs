@@ -261,6 +261,7 @@ public class DanmakuText : StageSequenceWithFader {
 			idx++;
 			var go = content.go;
 			if(content.sec > nowSec) {
+				allSop = false;
 				continue;
 			}
 			

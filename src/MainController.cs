@@ -1830,7 +1830,7 @@ public class MainController : MyBehaviour {
 
     bool moviePanelOpened;
     public void OpenMovieRewardPanel(){
-        // Guards against opening twice. Every close path checks the same flag.
+        // Guards against opening twice. Every close path clears the same flag.
         if(moviePanelOpened){
             return;
         }
@@ -1894,6 +1894,7 @@ public class MainController : MyBehaviour {
     }
 
     public void CloseMovieRewardPanelImmediate(){
+        moviePanelOpened = false;
         Panel_MovieReward.SetActive(false);
         clickGuardObj.SetActive(false);
         clickGuard.onClick = null;

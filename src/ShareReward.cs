@@ -100,7 +100,7 @@ public class ShareReward : SaveDataManager.PartialStore {
     }
 
     // With the reward disabled, sharing starts at once and no confirm panel is shown.
-    if ( !setting.enableSocialConnectorReward ) {
+    if ( !setting.enableSocialConnectorReward || !mainController.enableSocialConnectorReward ) {
       StartCoroutine( Share() );
     } else {
       StartCoroutine( SharePanelSecondUpdater() );
@@ -148,7 +148,7 @@ public class ShareReward : SaveDataManager.PartialStore {
     mainController.ignoreNextOnApplicationPause = true;
 
     //シェアできる時に報酬が得られる設定で、シェアが空いている場合
-    if ( ( setting.enableSocialConnectorReward )&&( socialConnectRewardTimed() ) ) {
+    if ( ( setting.enableSocialConnectorReward )&&( mainController.enableSocialConnectorReward )&&( socialConnectRewardTimed() ) ) {
       confirm.CloseImmediate();
 
       onAndroidLateSharedAction = () => {

@@ -370,6 +370,12 @@ public class GameFlowTests {
 		Assert.Equal(134, Balance());
 		Run(1.2f);
 		Assert.False(Shown(Front + "Panel_NowLoading"));
+		SoomlaStore.billingAnswersPaid = true;  // the test's own call: the billing stand-in pays
+		Tap(IAP + "Panel_Shop/Buy2/Button_Buy");
+		Assert.Equal(434, Balance());
+		Assert.Equal("434 coins", Text(IAP + "Panel_Coin/Text_CurrentCurrency"));
+		Run(1.2f);
+		Assert.False(Shown(Front + "Panel_NowLoading"));
 		Tap(IAP + "tab_inventry");
 		Run(0.4f);
 		Assert.True(Shown(IAP + "Panel_Inventry"));
@@ -471,30 +477,15 @@ public class GameFlowTests {
 
 	// Job 13
 	[Fact]
-	public void ServerDefs_SwitchFeaturesOn_AddSerials_ReportBadLines_ThrowInDebug() {
-		string defs = DefsFile("# comment\n\nMovieReward: on\nthis line has no colon\nboost9: ABC\n"
-			+ "coin50: " + Utils.GetSHA256String("FIFTY-COINS") + "\nSerialCodeItem: ON\n");
-		var o = new SceneOptions { defsURL = defs };
-		LaterLaunch(o);
+	public void ServerDefs_SwitchFeaturesOn_AddSerials() {
+		LaterLaunch(new SceneOptions { defsURL = DefsFile("MovieReward: on\nSerialCodeItem: ON\nboost3: " + Utils.GetSHA256String("REMOTE-BOOST") + "\n") });
 		Assert.True(Shown(Main + "SpriteButton_movieReward"));
-		Assert.True(Shown(Main + "SpriteButton_serialInput"));
-		Assert.Contains("line=this line has no colon", log.ToString());
-		Assert.Contains("boost9", log.ToString());
-		Assert.Equal(0, PlayerLoop.exceptionCount);
 		Tap(Main + "SpriteButton_serialInput");
 		Run(0.4f);
-		Go(Serial + "InputField").GetComponent<InputField>().text = "FIFTY-COINS";
+		Go(Serial + "InputField").GetComponent<InputField>().text = "REMOTE-BOOST";
 		Tap(Serial + "Button_submit");
-		Assert.Equal(284, Balance());
-
-		o.debugMode = true;
-		Relaunch(o);
-		Assert.Equal(1, PlayerLoop.exceptionCount);
-		Assert.True(Shown(Main + "SpriteButton_movieReward"));
-		Assert.False(Shown(Main + "SpriteButton_serialInput"));  // after the bad line
-		Run(1);  // the game goes on
-		Assert.Equal("i18n/en/button_item", SpriteOf(Main + "SpriteButton_item"));
-		Assert.Equal(1, PlayerLoop.exceptionCount);
+		Assert.Equal(1, Balance("boost3"));
+		Assert.Equal(0, PlayerLoop.exceptionCount);
 	}
 
 	// Job 14
@@ -564,6 +555,14 @@ public class GameFlowTests {
 		Assert.Equal("My monster reached level 1! #MonsterFeeder", SocialConnector.lastText);
 		Assert.Equal(264, Balance());
 		Assert.False(Shown(Front + "Panel_Shared"));
+
+		// The server's switch off: sharing starts at once, unrewarded.
+		LaterLaunch(new SceneOptions { defsURL = DefsFile("SocialConnectorReward: OFF\n") });
+		Tap(Main + "SpriteButton_share");
+		Run(0.4f);
+		Assert.Equal("My monster reached level 1! #MonsterFeeder", SocialConnector.lastText);
+		Assert.False(Shown(Front + "Panel_ShareConfirm") || Shown(Front + "Panel_Shared"));
+		Assert.Equal(234, Balance());
 	}
 
 	// Job 16
@@ -586,6 +585,12 @@ public class GameFlowTests {
 		Assert.False(Shown(Front + "Panel_MovieReward"));
 		Assert.True(Shown(Front + "Panel_NetworkError"));
 		Assert.Equal(259, Balance());
+		Tap(Front + "Panel_NetworkError/Button_close");
+		Run(0.4f);
+		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+		Tap(Main + "SpriteButton_movieReward");  // opens again after the failed video
+		Run(0.4f);
+		Assert.True(Shown(Front + "Panel_MovieReward"));
 		Assert.Equal(0, PlayerLoop.exceptionCount);
 	}
 
@@ -642,22 +647,14 @@ public class GameFlowTests {
 
 	// Job 19
 	[Fact]
-	public void Saving_AutosaveEveryInterval_CorruptPluginStoreRebuiltFromPlainStore() {
+	public void Saving_AutosaveEveryInterval() {
 		LaterLaunch();
 		Feed(mc.charaManager.charas[0]);
 		Assert.Equal("EXP 3 / 6", Text(Main + "Text_experience"));
 		Run(10);
 		Relaunch();
 		Assert.Equal("EXP 3 / 6", Text(Main + "Text_experience"));
-
-		File.WriteAllText(Path.Combine(dir, "plprefs.txt"), "not what the plug-in wrote");
-		Relaunch();
-		Assert.Contains("pls failover finish", log.ToString());
-		Assert.Equal("EXP 3 / 6", Text(Main + "Text_experience"));
 		Assert.Equal(0, PlayerLoop.exceptionCount);
-		Relaunch();  // the plug-in store reads back again
-		Assert.DoesNotContain("failover", log.ToString());
-		Assert.Equal("EXP 3 / 6", Text(Main + "Text_experience"));
 	}
 
 	// Job 20

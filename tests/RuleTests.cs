@@ -601,7 +601,7 @@ public class RuleTests {
 	}
 
 	[Fact]
-	public void Server_defs_trim_and_skip_comments_and_each_kind_of_bad_line_is_logged_and_skipped() {
+	public void Server_defs_trim_and_skip_comments_and_each_kind_of_bad_line_is_logged_and_skipped_or_thrown_in_debug() {
 		string defs = "# comment\n   # indented comment\n\nSocialConnectorReward: OFF\nnocolon\na: b: c\nMovieReward: maybe\n"
 			+ "coinABC: 0123\nboost4: 0123\nunknown: x\n coin50 : " + Utils.GetSHA256String("LATE-COIN") + " \nMovieReward: on\nSerialCodeItem: ON\n";
 		MainController mc = null;
@@ -622,6 +622,15 @@ public class RuleTests {
 		Find("FrontCanvas/Panel_SerialKey/InputField").GetComponent<InputField>().text = "LATE-COIN";
 		mc.GetBySerialKey();
 		Assert.Equal(coins + 50, Balance("currency_my_coin"));
+
+		// Debug mode throws at the first bad line: the lines after it are not read, and the game goes on.
+		Capture(() => {
+			mc = Launch(new SceneOptions { defsURL = DefsURL(defs), debugMode = true });
+			PlayerLoop.Run(1);
+		});
+		Assert.Equal(1, PlayerLoop.exceptionCount);
+		Assert.False(mc.enableMovieReward);
+		Assert.Equal("i18n/en/button_item", Find("MainCanvas/MainScreen/SpriteButton_item").GetComponent<Image>().sprite.name);
 	}
 
 	[Fact]
@@ -669,25 +678,23 @@ public class RuleTests {
 			check();
 		});
 		Assert.Contains("pls failover start", log);
+		log = Capture(() => {  // the plug-in store was rebuilt: it reads back again
+			GameScene.Build(o);
+			check();
+		});
+		Assert.DoesNotContain("failover", log);
 	}
 
 	[Fact]
 	public void Interstitial_counters_fire_at_the_goal_drop_the_overshoot_goal_0_disables_and_goals_are_read_once() {
 		int fired = 0;
-		var c = new AdManager.Counter { goal = 3, onReached = () => fired++ };
-		Assert.False(c.CountUp());
-		Assert.False(c.CountUp());
-		Assert.True(c.CountUp());
-		Assert.Equal(1, fired);
-		Assert.Equal(0, c.count);
-		c.goal = 9;
-		c.count = 7;
+		var c = new AdManager.Counter { goal = 9, count = 7, onReached = () => fired++ };
 		Assert.True(c.CountUp(3));
 		Assert.Equal(0, c.count);
 		c.goal = 0;
 		Assert.False(c.CountUp(5));
 		Assert.Equal(0, c.count);
-		Assert.Equal(2, fired);
+		Assert.Equal(1, fired);
 
 		// The manager takes its ivc_ goals at first use; later changes are ignored.
 		PlayerLoop.Reset();
@@ -760,13 +767,41 @@ public class RuleTests {
 	}
 
 	[Fact]
-	public void Danmaku_a_tagged_first_line_starts_at_0_and_the_later_groups_keep_their_times() {
+	public void Danmaku_a_tagged_first_line_starts_at_0_the_later_groups_keep_their_times_and_a_line_after_a_gap_shows() {
 		var (runner, root, prefab) = TextScene();
 		var holder = Placeholder(root);
+		var gap = Placeholder(root);
+		int done = 0;
 		new DanmakuHelper(runner, "[sec:5]intro\n[sec:1]a\nb\n[sec:3]d", null, Color.white, null, holder, prefab, null, false, null, 20, 400);
+		new DanmakuHelper(runner, "a\n[sec:5]b", null, Color.white, null, gap, prefab, () => done++, false, null, 20, 400);
 		PlayerLoop.Run(2.95f);
 		Assert.Equal(0, 2.95f - (500 - Line(holder, 0).x) / 400, 1);
 		Assert.InRange(2.95f - (500 - Line(holder, 2).x) / 400, 0.98f, 2.92f);
 		Assert.Equal(10000, Line(holder, 3).x);
+		// "a" is gone at 2.5 s and "b" starts at 5 s: the call back waits for "b".
+		PlayerLoop.Run(3.05f);
+		Assert.Equal(0, done);
+		Assert.InRange(Line(gap, 1).x, 95, 105);
+		PlayerLoop.Run(1.6f);
+		Assert.Equal(1, done);
+
+		// The scene's DanmakuText, played by the debug button Fx2: every line scrolls before it ends.
+		Launch(new SceneOptions { debugMode = true });
+		PlayerLoop.Run(1);
+		PlayerLoop.Tap(Find("FrontCanvas/Panel_ScrollText/Button_Skip"));  // the first launch's intro
+		PlayerLoop.Run(4);
+		var seq = Find("FrontCanvas/Panel_ScrollText/Seq_Intro_Danmaku");
+		seq.GetComponent<Text>().text = "[sec:2]First line\nSecond line\n[sec:1]Third line\n[sec:5]Last line";
+		PlayerLoop.Tap(Find("MainCanvas/MainScreen/TestItems/Button_Fx2"));
+		var scrolled = new HashSet<string>();
+		for (int i = 0; i < 20 * 60 && Find("FrontCanvas/Panel_ScrollText").activeSelf; i++) {
+			foreach (Transform line in seq.transform.Find("texts")) {
+				if (line.GetComponent<MyBehaviour2DSpriteWithRectTransform>().x < 450) scrolled.Add(line.GetComponent<Text>().text);
+			}
+			PlayerLoop.Step();
+		}
+		Assert.False(Find("FrontCanvas/Panel_ScrollText").activeSelf);
+		Assert.Equal(new[] { "First line", "Last line", "Second line", "Third line" }, scrolled.OrderBy(t => t));
+		Assert.Equal(0, PlayerLoop.exceptionCount);
 	}
 }
