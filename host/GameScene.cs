@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Text;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using NendUnityPlugin.AD;
 using Reward = LoginBonusDef.Reward;
@@ -273,8 +272,8 @@ namespace Host {
 			var inv = Go("Panel_Inventry", iap, typeof(CanvasGroup));
 			for (int i = 1; i <= 3; i++) {
 				var item = Go("Item" + i, inv);
-				Btn(item, "Button_Buy", null).gameObject.AddComponent<EventTrigger>();
-				Btn(item, "Button_Use", null).gameObject.AddComponent<EventTrigger>();
+				Btn(item, "Button_Buy", null);
+				Btn(item, "Button_Use", null);
 				Txt(item, "Text_Detail");
 			}
 			var shop = Go("Panel_Shop", iap, typeof(CanvasGroup));
@@ -458,9 +457,7 @@ namespace Host {
 		// The sequence's source text: read by the script, not drawn.
 		static void Source(GameObject go, string en, string ja) {
 			go.GetComponent<Text>().enabled = false;
-			var t = go.GetComponent<i18nText>() ?? go.AddComponent<i18nText>();
-			t.Add(SystemLanguage.English, en);
-			t.Add(SystemLanguage.Japanese, ja);
+			Lang(go, en, ja);
 		}
 
 		static void SetFader(StageSequenceWithFader s, Color fadeColor) {
@@ -489,9 +486,10 @@ namespace Host {
 		}
 
 		static i18nText Lang(GameObject go, string en, string ja) {
-			var t = go.AddComponent<i18nText>();
-			t.Add(SystemLanguage.English, en);
-			t.Add(SystemLanguage.Japanese, ja);
+			var t = go.GetComponent<i18nText>() ?? go.AddComponent<i18nText>();
+			t.texts.SetListForTest(new List<i18nText.LangText> {
+				new i18nText.LangText(SystemLanguage.English, en), new i18nText.LangText(SystemLanguage.Japanese, ja),
+			});
 			return t;
 		}
 

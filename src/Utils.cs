@@ -50,7 +50,7 @@ public static class Utils {
 	/// ルート "Canvases" 以下のパスで検索（非アクティブも対象）
 	/// </summary>
 	public static GameObject FindByCanvas(string path) {
-		return GameObject.Find("Canvases").transform.Find(path).gameObject;
+		return new Finder("Canvases").Find(path);
 	}
 
 	/// <summary>

@@ -24,16 +24,6 @@ public class i18nText : MonoBehaviour {
 	private bool langSet = false;
 	private SystemLanguage currentLang;
 
-	/// <summary>
-	/// 言語のテキストを追加する（最初の取得より前に行うこと）
-	/// </summary>
-	public void Add(SystemLanguage lang, string text) {
-		if(texts.GetList() == null) {
-			texts.SetListForTest(new List<LangText>());
-		}
-		texts.GetList().Add(new LangText(lang, text));
-	}
-
 	public void Set(SystemLanguage lang) {
 		currentLang = lang;
 		langSet = true;
