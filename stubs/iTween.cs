@@ -24,7 +24,7 @@ public class iTween : MonoBehaviour {
 	object from, to;
 	float fromA, toA, fromPitch, toPitch;
 	string onUpdate, onComplete;
-	GameObject updateTarget, completeTarget;
+	GameObject completeTarget;
 
 	public static Hashtable Hash(params object[] args) {
 		var h = new Hashtable();
@@ -76,11 +76,9 @@ public class iTween : MonoBehaviour {
 		var tw = target.AddComponent<iTween>();
 		tw.kind = kind;
 		tw.time = args.Contains("time") ? Convert.ToSingle(args["time"]) : 1f;
-		object e = args["easetype"];
-		tw.ease = e is EaseType ? (EaseType)e : e is string ? (EaseType)Enum.Parse(typeof(EaseType), (string)e) : EaseType.linear;
+		tw.ease = args["easetype"] is EaseType ? (EaseType)args["easetype"] : EaseType.linear;
 		tw.onUpdate = args["onupdate"] as string;
 		tw.onComplete = args["oncomplete"] as string;
-		tw.updateTarget = args["onupdatetarget"] as GameObject ?? target;
 		tw.completeTarget = args["oncompletetarget"] as GameObject ?? target;
 		switch (kind) {
 		case Kind.Value:
@@ -141,7 +139,7 @@ public class iTween : MonoBehaviour {
 				float f = Convert.ToSingle(from), t = Convert.ToSingle(to);
 				v = f + (t - f) * p;
 			}
-			if (onUpdate != null) updateTarget.SendMessage(onUpdate, v);
+			if (onUpdate != null) gameObject.SendMessage(onUpdate, v);
 			break;
 		case Kind.Fade:
 			var r = GetComponent<Renderer>();

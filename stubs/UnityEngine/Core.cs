@@ -17,10 +17,6 @@ namespace UnityEngine {
 			set { _name = value; }
 		}
 
-		public override string ToString() {
-			return name + " (" + GetType().Name + ")";
-		}
-
 		// A destroyed object compares equal to null, as in Unity.
 		public static bool operator ==(Object a, Object b) {
 			bool aNull = (object)a == null || a.destroyed;
@@ -131,8 +127,6 @@ namespace UnityEngine {
 		Transform _transform;
 		static readonly HashSet<Type> adding = new HashSet<Type>();
 
-		public GameObject(string name) : this(name, true) {
-		}
 		public GameObject(string name, params Type[] components) : this(name, true) {
 			foreach (var t in components) AddComponent(t);
 		}
