@@ -137,8 +137,10 @@ public class Chara : CharaBehaviour, IPointerDownHandler
 		this.InitDirectionHelper(cb);
 
 		this.damageSprite = cb.damageSprite;
+		this.damageSpriteNotFlip = cb.damageSpriteNotFlip;
 
 		this.deadSprite = cb.deadSprite;
+		this.deadSpriteNotFlip = cb.deadSpriteNotFlip;
 
 		gameObject.transform.localScale = new Vector3(size.x, size.y, 1);
 		spriteRenderer.color = color;

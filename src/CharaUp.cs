@@ -148,8 +148,9 @@ public class CharaUp : StageSequenceWithFader {
 		if(! firstInited) {
 			firstInited = true;
 			Utils.AddEvent(clickTarget, EventTriggerType.PointerClick, delegate(BaseEventData ev) {
-				// charaUpClicked stops clicks until the current step is done; the skip branches
-				// reset it, and clickwait leaves it set because the sequence ends there.
+				// charaUpClicked stops clicks until the current step is done; the init and fadein
+				// branches reset it whether or not they skip, and clickwait leaves it set because
+				// the sequence ends there.
 				if(charaUpClicked) {
 					return;
 				}
@@ -161,8 +162,8 @@ public class CharaUp : StageSequenceWithFader {
 							// name.
 							this.StopCoroutine("CharaUp2");
 							CharaUp3();
-                            this.charaUpClicked = false;
 						}
+                        this.charaUpClicked = false;
 						break;
 						
 					case CharaUpState.fadein:
@@ -172,8 +173,8 @@ public class CharaUp : StageSequenceWithFader {
                             this.imageAnimRTF.localPosition = new Vector3(0.0f, 0.0f, 0.0f);
                             // Moving to clickwait makes CharaUpBlurUpdate ignore the iTween
                             // updates that are still coming.
-                            this.charaUpClicked = false;
 						}
+                        this.charaUpClicked = false;
 						break;
 						
 					case CharaUpState.clickwait:

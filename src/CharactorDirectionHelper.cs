@@ -102,6 +102,7 @@ public class CharactorDirectionHelper
 		// Giving left sprites stops left from being drawn as mirrored right.
 		leftIsRightMirror = false;
 		left = ss;
+		direction = direction;	// mirrored follows the new flag
 		return this;
 	}
 	
@@ -117,6 +118,7 @@ public class CharactorDirectionHelper
 		
 		rightIsLeftMirror = false;
 		right = ss;
+		direction = direction;	// mirrored follows the new flag
 		return this;
 	}
 	
@@ -157,13 +159,8 @@ public class CharactorDirectionHelper
 	{
 		direction = dir;
 
-		if(dir == Direction.Up || dir == Direction.Down)
-		{
-			latestIsLeft = true;
-		} 
-		// mirrored is recomputed here after latestIsLeft is updated, since the setter read the
-		// previous latestIsLeft.
-		mirrored = false;
+		// The setter has set mirrored, for up and down from the last left or right facing, which
+		// is kept; a new left or right facing is remembered here.
 		if(direction == Direction.Left){
 			latestIsLeft =true;
 			if(leftIsRightMirror){

@@ -66,7 +66,7 @@ public class DanmakuHelper
 			string body = match.Groups[2].Value;
 			float sec = 0;
 			try{
-				sec = float.Parse(secstr);
+				sec = float.Parse(secstr, System.Globalization.CultureInfo.InvariantCulture);
 			}catch(System.Exception e){
 				throw new UnityEngine.UnityException ("DanmakuHelper : 時間のfloatパースに失敗しました。secstr=" + secstr + "\n" + e.ToString());
 			}

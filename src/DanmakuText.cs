@@ -86,9 +86,8 @@ public class DanmakuText : StageSequenceWithFader {
 			var body = match.Groups[2].Value;
 
 			try {
-				// float.Parse uses the current culture, so a decimal-comma locale can reject
-				// "2.5".
-				sec = float.Parse(secStr);
+				// The text writes times with a dot whatever the device's locale.
+				sec = float.Parse(secStr, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			catch(System.Exception e) {
 				throw new UnityException("DanmakuHelper : 時間のfloatパースに失敗しました。secstr=" + secStr + "\n" + e.ToString());

@@ -135,6 +135,9 @@ public class Fader : MonoBehaviour
 	// Spriteを徐々に非表示に、BGMも徐々に音量を復活させる
 	public void FadeOut (System.Action onComplete = null, AudioSource bgmSource = null)
 	{
+		// FadeIn と同様、走っているフェードを止めてから始める
+		iTween.Stop (gameObject);
+
 		if (!componentInited) {
 			InitComponent ();
 		}
@@ -177,14 +180,15 @@ public class Fader : MonoBehaviour
 	public void iTweenFadeinCompleteHandler ()
 	{
 		// iTween calls this by the string name given in FadeIn, so renaming it breaks completion.
-		// State snaps to the end and bgmSource is dropped before the callback runs, so the
-		// callback may start a new fade.
+		// State snaps to the end, bgmSource is dropped and the stored action is cleared before the
+		// callback runs, so the callback may start a new fade with a callback of its own.
 		FadeInImmediate ();
 		
-		if (iTweenFadeInCompleteAction != null) {
-			iTweenFadeInCompleteAction ();
-		}
+		System.Action action = iTweenFadeInCompleteAction;
 		iTweenFadeInCompleteAction = null;	// 毎回リセット
+		if (action != null) {
+			action ();
+		}
 	}
 
 	/// <summary>
@@ -192,15 +196,15 @@ public class Fader : MonoBehaviour
 	/// </summary>
 	public void OnFadeOutCompleteHandler ()
 	{
-		// Same order as the fade-in handler: final state first, then the callback, then the stored
-		// action is cleared.
+		// Same order as the fade-in handler: final state first, then the stored action is cleared,
+		// then the callback.
 		FadeOutImmediate ();
 		
-		if (iTweenFadeOutCompleteAction != null) {
-			iTweenFadeOutCompleteAction ();
-		}
-		
+		System.Action action = iTweenFadeOutCompleteAction;
 		iTweenFadeOutCompleteAction = null; // 毎回リセット
+		if (action != null) {
+			action ();
+		}
 	}
 
 	///<summary>

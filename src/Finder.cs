@@ -32,6 +32,7 @@ public class Finder {
 		if (!componentCaches.ContainsKey (path)) {
 			componentCaches [path] = Find (path).GetComponent<T> ();
 			if (componentCaches[path] == null) {
+				componentCaches.Remove (path);
 				throw new UnityException("Find<" + typeof(T) + ">失敗：path=" + path);
 			}
 		}

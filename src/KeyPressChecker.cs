@@ -9,7 +9,7 @@ public class KeyPressChecker : MonoBehaviour {
 	// Use this for initialization
 	private static bool started = false; //このコンポーネントが複数存在するといくつかの挙動が不安定になるのでガード
 	/// <summary>
-	/// started is static and never reset, so a second Start throws even after a scene reload.
+	/// started is static, so a second instance's Start throws; OnDestroy clears it for a scene reload.
 	/// </summary>
 	void Start () {
 		if (started) {
@@ -17,6 +17,9 @@ public class KeyPressChecker : MonoBehaviour {
 		} else {
 			started = true;
 		}
+	}
+	void OnDestroy () {
+		started = false;
 	}
 	
 	private static bool _pressed = false;

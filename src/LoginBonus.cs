@@ -50,8 +50,10 @@ public class LoginBonus : MonoBehaviour {
 	/// = Sunday).
 	/// </summary>
 	public static ResultSet GetRewards(LoginBonusDef def, int continuousDays, int latestRewardingYmdint, int dayOfWeekIntForTest = -1) {
-		int today = GetTodayYmdInt ();
-		System.DayOfWeek dayOfWeek = DateTime.Now.DayOfWeek;
+		// One moment for today, yesterday and the weekday: midnight cannot pass between them.
+		DateTime now = DateTime.Now;
+		int today = int.Parse (now.ToString ("yyyyMMdd"));
+		System.DayOfWeek dayOfWeek = now.DayOfWeek;
 		if (dayOfWeekIntForTest != -1) {
 			dayOfWeek = (System.DayOfWeek)dayOfWeekIntForTest;
 		}
@@ -69,7 +71,7 @@ public class LoginBonus : MonoBehaviour {
 		}
 		// 0 means never rewarded, so a first login never resets the streak.
 		if (latestRewardingYmdint != 0 && def.resetWithDateInterval) { //初回でなく,インターバルによる途切れが有効かつ;
-			if (latestRewardingYmdint != GetYesterdayYmdInt()) { //最終日 = 今日ではなくて昨日でもない = 途切れていてほしい時;
+			if (latestRewardingYmdint != int.Parse (now.AddDays(-1).ToString ("yyyyMMdd"))) { //最終日 = 今日ではなくて昨日でもない = 途切れていてほしい時;
 				continuousDays = 0; //日数を初日に戻す
 			}
 		}

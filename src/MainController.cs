@@ -813,9 +813,10 @@ public class MainController : MyBehaviour {
                 StartCoroutine(UpdateItemState());
 
             } else {
+                currentBoostRatio = 1;
                 if(boostBGM != null){
-                    // While a stage effect is playing this returns before the ratio reset below,
-                    // and the effect's completion restores the BGM itself.
+                    // While a stage effect is playing the BGM is left alone: the effect's
+                    // completion restores it itself.
                     if(isStageEffectPlaing) return;
                     // The volume fades to 0 over one second, then iTween calls audioToMainBGM by
                     // name on this object, which restarts at full volume with the clip chosen by
@@ -827,7 +828,6 @@ public class MainController : MyBehaviour {
                         "oncompletetarget", this.gameObject
                     ));
                 }
-                currentBoostRatio = 1;
             }
         }
     }

@@ -117,8 +117,8 @@ public class MyBehaviour : MonoBehaviour {
 	/// <param name="timeoutAction">Timeout action.</param>
 	/// <param name="sec">Sec.</param>
 	public void SetTimeout(System.Action timeoutAction, float sec) {
-		// Only the newest coroutine is kept. An earlier one keeps running, and ClearTimeout can no
-		// longer stop it.
+		// Only the newest wait is kept: an earlier one is stopped first.
+		ClearTimeout ();
 		this.timeoutCoroutine = TimeoutCoroutine (timeoutAction, sec);
 		StartCoroutine (this.timeoutCoroutine);
 	}
@@ -127,8 +127,9 @@ public class MyBehaviour : MonoBehaviour {
 		this.latestTimeoutAction = timeoutAction;
 		yield return new WaitForSeconds (sec);
 		if (timeoutAction != null) {
-			timeoutAction ();
+			// Cleared first, so a wait that the action sets keeps its own.
 			this.latestTimeoutAction = null;
+			timeoutAction ();
 		}
 	}
 	public void ClearTimeout() {
@@ -161,8 +162,8 @@ public class MyBehaviour : MonoBehaviour {
 	/// 実行中のtweenを破棄する。
 	/// </summary>
 	public void ClearTween() {
-		// iTween.Stop() without arguments stops every iTween in the scene, not just this object's.
-		iTween.Stop ();
+		// Only the value tween that SetTween started on this object is stopped.
+		iTween.StopByName (this.gameObject, "SetTween");
 		this.iTweenOnCompleteAction = null;
 		this.iTweenOnUpdateAction = null;
 	}
@@ -194,10 +195,10 @@ public class MyBehaviour : MonoBehaviour {
 		if (onComplete == null) {
 			// iTween calls handlers by method name on this gameObject, so renaming them breaks the
 			// tween without a compile error.
-			iTween.ValueTo (this.gameObject, iTween.Hash("from", 0f, "to", 1f, "time", time, "onupdate", "iTweenOnUpdateHandler", "easetype", easeType));
+			iTween.ValueTo (this.gameObject, iTween.Hash("name", "SetTween", "from", 0f, "to", 1f, "time", time, "onupdate", "iTweenOnUpdateHandler", "easetype", easeType));
 		} else {
 			this.iTweenOnCompleteAction = onComplete;
-			iTween.ValueTo (this.gameObject, iTween.Hash("from", 0f, "to", 1f, "time", time, "onupdate", "iTweenOnUpdateHandler", "oncomplete", "iTweenOnCompleteHandler", "easetype", easeType));
+			iTween.ValueTo (this.gameObject, iTween.Hash("name", "SetTween", "from", 0f, "to", 1f, "time", time, "onupdate", "iTweenOnUpdateHandler", "oncomplete", "iTweenOnCompleteHandler", "easetype", easeType));
 		}
 	}
 
@@ -235,11 +236,13 @@ public class MyBehaviour : MonoBehaviour {
 	/// フェードインの終了ハンドラ
 	/// </summary>
 	public void iTweenFadeinCompleteHandler() {
-		if (iTweenFadeInCompleteAction != null) {
-			iTweenFadeInCompleteAction();
-		}
-		// Cleared after running so a later fade with no callback does not repeat it.
+		// Cleared before running so a later fade with no callback does not repeat it, and a fade
+		// that the callback starts keeps its own.
+		System.Action action = iTweenFadeInCompleteAction;
 		iTweenFadeInCompleteAction = null;
+		if (action != null) {
+			action();
+		}
 	}
 
 	/// <summary>
@@ -249,10 +252,11 @@ public class MyBehaviour : MonoBehaviour {
 		//画面にばら撒いたフェードオブジェクトを消す
 		whiteFadeOutObject.SetActive(false);
 
-		if (iTweenFadeOutCompleteAction != null) {
-			iTweenFadeOutCompleteAction();
-		}
+		System.Action action = iTweenFadeOutCompleteAction;
 		iTweenFadeOutCompleteAction = null;
+		if (action != null) {
+			action();
+		}
 	}
 
 

@@ -99,6 +99,7 @@ public class PanelNowLoading : MonoBehaviour {
       });
     }
 
+	  StopAllCoroutines();	// one rotation chain, even when opened again while open
 	  loadingIconAnimating = true;
 	  StartCoroutine(NowLoadingAnimation());
 

@@ -1,4 +1,4 @@
-// Stand-in for the iTween tween library (outside code): Hash, ValueTo, FadeTo, AudioTo, Stop and EaseType.
+// Stand-in for the iTween tween library (outside code): Hash, ValueTo, FadeTo, AudioTo, Stop, StopByName and EaseType.
 // Each tween is an iTween component on the target object, advanced by Time.deltaTime in Update, so it runs only
 // while the object is active and dies with it. Handlers are called by name like SendMessage.
 using System;
@@ -23,7 +23,7 @@ public class iTween : MonoBehaviour {
 	EaseType ease;
 	object from, to;
 	float fromA, toA, fromPitch, toPitch;
-	string onUpdate, onComplete;
+	string onUpdate, onComplete, tweenName;
 	GameObject completeTarget;
 
 	public static Hashtable Hash(params object[] args) {
@@ -52,16 +52,15 @@ public class iTween : MonoBehaviour {
 		Launch(target, args, Kind.Audio);
 	}
 
-	/// <summary>Ends every tween in the scene.</summary>
-	public static void Stop() {
-		tweens.RemoveAll(t => t == null);
-		foreach (var t in tweens.ToArray()) t.Kill();
-	}
 	/// <summary>Ends the tweens of this object.</summary>
 	public static void Stop(GameObject target) {
+		StopByName(target, null);
+	}
+	/// <summary>Ends the tweens of this object that were given this name (null: all of them).</summary>
+	public static void StopByName(GameObject target, string name) {
 		tweens.RemoveAll(t => t == null);
 		foreach (var t in tweens.ToArray()) {
-			if (t.gameObject == target) t.Kill();
+			if (t.gameObject == target && (name == null || t.tweenName == name)) t.Kill();
 		}
 	}
 
@@ -79,6 +78,7 @@ public class iTween : MonoBehaviour {
 		tw.ease = args["easetype"] is EaseType ? (EaseType)args["easetype"] : EaseType.linear;
 		tw.onUpdate = args["onupdate"] as string;
 		tw.onComplete = args["oncomplete"] as string;
+		tw.tweenName = args["name"] as string;
 		tw.completeTarget = args["oncompletetarget"] as GameObject ?? target;
 		switch (kind) {
 		case Kind.Value:

@@ -71,6 +71,15 @@ public class GameFlowTests {
 		Relaunch();
 		Assert.Equal(uuid, mc.saveData.uuid);
 		Assert.Equal(2, mc.saveData.launchCount);
+
+		// With its wait not skippable, a tap while it waits skips nothing, and the tap once it waits for one ends it.
+		Launch(null, m => Go(Front + "Panel_ScrollText/Seq_Intro_CharaUp").GetComponent<CharaUp>().waitSkippable = false);
+		Run(1);
+		PlayerLoop.Tap(Go(Front + "Panel_ScrollText/Seq_Intro_CharaUp/clickTarget"));
+		Run(4.5f);
+		Assert.True(CharaUpShown("Seq_Intro_CharaUp"));
+		PlayerLoop.Tap(Go(Front + "Panel_ScrollText/Seq_Intro_CharaUp/clickTarget"));
+		Until(() => !CharaUpShown("Seq_Intro_CharaUp"), 2, "the end of the CharaUp");
 	}
 
 	// Job 2
@@ -166,6 +175,12 @@ public class GameFlowTests {
 		Until(() => c.state == Chara.State.dead, 1, "dead");
 		Assert.Equal("chara_lv1_dead", c.sprite.name);
 		Assert.Equal("EXP 0 / 6", Text(Main + "Text_experience"));
+		// Back to waiting after the attack; hidden by the library and shown again, the mutant walks on.
+		Until(() => mc.mutant.state == Mutant.State.wait, 1, "the mutant waiting");
+		Tap(Main + "SpriteButton_charaLibs");
+		Until(() => Shown(Lib) && !Shown(Front + "whitePlain"), 2, "the library");
+		Tap(Lib + "SpriteButton_backToHome");
+		Until(() => mc.mutant.state == Mutant.State.walk, 3, "the mutant walking");
 		Assert.Equal(0, PlayerLoop.exceptionCount);
 	}
 
@@ -439,6 +454,19 @@ public class GameFlowTests {
 		Assert.Equal("bgm_main", bgm.clip.name);
 		Assert.Equal(1, bgm.volume);
 		Assert.Equal(0, PlayerLoop.exceptionCount);
+
+		// A boost that runs out while a level-up's sequence plays ends all the same.
+		LaterLaunch(null, () => { StoreInventory.GiveItem("boost1", 1); mc.saveData.experience.intvalue = 3; }, m => m.boost1sec = 8);
+		Tap(Main + "SpriteButton_item");
+		Run(0.4f);
+		Tap(Inv + "Item1/Button_Use");
+		Run(0.4f);
+		Tap(IAP + "Panel_UseConfirm/Button_yes");
+		Feed(mc.charaManager.charas[0]);
+		Until(() => Shown(Front + "Panel_ScrollText"), 2, "the level 2 sequence");
+		Run(8);
+		Assert.True(Shown(Front + "Panel_ScrollText"));
+		Assert.Equal(1, mc.currentBoostRatio);
 	}
 
 	// Job 12

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -791,8 +792,12 @@ public class RuleTests {
 		PlayerLoop.Tap(Find("FrontCanvas/Panel_ScrollText/Button_Skip"));  // the first launch's intro
 		PlayerLoop.Run(4);
 		var seq = Find("FrontCanvas/Panel_ScrollText/Seq_Intro_Danmaku");
-		seq.GetComponent<Text>().text = "[sec:2]First line\nSecond line\n[sec:1]Third line\n[sec:5]Last line";
+		seq.GetComponent<Text>().text = "[sec:2]First line\nSecond line\n[sec:1]Third line\n[sec:4.5]Last line";
+		// Times are written with a dot, also on a device whose locale writes a decimal comma.
+		var culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
 		PlayerLoop.Tap(Find("MainCanvas/MainScreen/TestItems/Button_Fx2"));
+		CultureInfo.CurrentCulture = culture;
 		var scrolled = new HashSet<string>();
 		for (int i = 0; i < 20 * 60 && Find("FrontCanvas/Panel_ScrollText").activeSelf; i++) {
 			foreach (Transform line in seq.transform.Find("texts")) {

@@ -26,8 +26,8 @@ namespace net.talvira.unity5 {
 
 		public int level {
 			get {
-				// Cached by experience value only, so the loop reruns only when experience
-				// changes.
+				// Cached by experience value, so the loop reruns only when experience changes
+				// or UpdateNeedExps drops the cache.
 				if (_lastCheckExperience == experience.intvalue) {
 					return _lastCheckLevel;
 				}
@@ -82,6 +82,7 @@ namespace net.talvira.unity5 {
 		/// non-positive one becomes the -1 cap. For example, [10,20,30] adds 0, 10, 30, -1.
 		/// </summary>
 		public void UpdateNeedExps( List<int> exps ){
+			_lastCheckExperience = -1;	// the cached level was for the old thresholds
 			int result = 0;
 			needExps.Add (0);
 			for (int i = 0; i < exps.Count; i++) {
