@@ -283,7 +283,7 @@ namespace Soomla.Store
 				"koumonsama_item001",		// id 課金用
 				100,						// バンドル数
 				MYCOIN_CURRENCY.ItemId,						// 通貨 id
-				new PurchaseWithMarket("koumonsama_item001", 100.0)		// 課金パック。
+				new PurchaseWithMarket("koumonsama_item001", MyIAPItem.DEFAULT_COST_COIN100)		// 課金パック。
 			);
 
 			public static VirtualCurrencyPack COIN_300 = new VirtualCurrencyPack(
@@ -292,7 +292,7 @@ namespace Soomla.Store
 				"koumonsama_item002",		// id 課金用
 				300,						// バンドル数
 				MYCOIN_CURRENCY.ItemId,						// 通貨 id
-				new PurchaseWithMarket("koumonsama_item002", 200.0)		// 課金パック。
+				new PurchaseWithMarket("koumonsama_item002", MyIAPItem.DEFAULT_COST_COIN300)		// 課金パック。
 			);
 
 			public static VirtualCurrencyPack COIN_500 = new VirtualCurrencyPack(
@@ -301,7 +301,7 @@ namespace Soomla.Store
 				"koumonsama_item003",		// id 課金用
 				500,						// バンドル数
 				MYCOIN_CURRENCY.ItemId,						// 通貨 id
-				new PurchaseWithMarket("koumonsama_item003", 300.0)		// 課金パック。
+				new PurchaseWithMarket("koumonsama_item003", MyIAPItem.DEFAULT_COST_COIN500)		// 課金パック。
 			);
 
 			public static VirtualCurrencyPack COIN_1000 = new VirtualCurrencyPack(
@@ -310,7 +310,7 @@ namespace Soomla.Store
 				"koumonsama_item004",		// id 課金用
 				1000,						// バンドル数
 				MYCOIN_CURRENCY.ItemId,						// 通貨 id
-				new PurchaseWithMarket("koumonsama_item004", 1000.0)		// 課金パック。
+				new PurchaseWithMarket("koumonsama_item004", MyIAPItem.DEFAULT_COST_COIN1000)		// 課金パック。
 			);
 
 			/// <summary>
@@ -323,7 +323,7 @@ namespace Soomla.Store
 				"boost1",
 				new PurchaseWithVirtualItem(						// 課金
 					MYCOIN_CURRENCY.ItemId,
-					100
+					MyIAPItem.ITEMCOST_BOOST1
 				)
 			);
 
@@ -333,7 +333,7 @@ namespace Soomla.Store
 				"boost2",
 				new PurchaseWithVirtualItem(						// 課金
 					MYCOIN_CURRENCY.ItemId,
-					200
+					MyIAPItem.ITEMCOST_BOOST2
 				)
 			);
 
@@ -343,7 +343,7 @@ namespace Soomla.Store
 				"boost3",
 				new PurchaseWithVirtualItem(						// 課金
 					MYCOIN_CURRENCY.ItemId,
-					300
+					MyIAPItem.ITEMCOST_BOOST3
 				)
 			);
 
