@@ -252,9 +252,9 @@ public class MainController : MyBehaviour {
             // Zero seconds means nothing is pending, so no notification is scheduled. Fractional
             // seconds are truncated.
             if(toMaxSec != 0) {
-                DateTime Now = DateTime.UtcNow;
-                Now = Now.AddSeconds((int)toMaxSec);
-                fello.ScheduleLocalNotification(i18n.Get<string>("localNotificationMessage"), Now, "chara_max");
+                DateTime notifyAt = DateTime.UtcNow;
+                notifyAt = notifyAt.AddSeconds((int)toMaxSec);
+                fello.ScheduleLocalNotification(i18n.Get<string>("localNotificationMessage"), notifyAt, "chara_max");
             }
 
         } else {
@@ -381,8 +381,8 @@ public class MainController : MyBehaviour {
             // Replaces the font on every Text under Canvases, inactive ones included. Leaving
             // mainFont null keeps the fonts set in the scene.
             var allTexts = GameObject.Find("Canvases").GetComponentsInChildren<Text>(true);
-            foreach(var Text in allTexts){
-                Text.font = mainFont;
+            foreach(var text in allTexts){
+                text.font = mainFont;
             }
         }
 
@@ -463,26 +463,26 @@ public class MainController : MyBehaviour {
 
         // 各種サーバーサイドテキストを取得する
         i18n = new I18n(this, lang, ()=>{
-            var T1 = "MainCanvas/MainScreen/";
-            var T2 = "MainCanvas/LibraryScreen/";
+            var mainScreenPath = "MainCanvas/MainScreen/";
+            var libraryScreenPath = "MainCanvas/LibraryScreen/";
 
             if (debugMode){
-                SetI18nSpr(T1+"TestItems/i18nTestIcon", "spr1");
+                SetI18nSpr(mainScreenPath+"TestItems/i18nTestIcon", "spr1");
                 SetI18nStr("FrontCanvas/dummy_ad_rect/Text", "dummy_ad_text");
             }
-            SetI18nBtn(T1+"SpriteButton_item", "button_item");
-            SetI18nBtn(T1+"SpriteButton_movieReward", "button_moviereward");
-            SetI18nBtn(T1+"SpriteButton_charaLibs", "button_pict");
-            SetI18nBtn(T1+"SpriteButton_serialInput", "button_serialcode");
-            SetI18nBtn(T1+"SpriteButton_share", "button_share");
+            SetI18nBtn(mainScreenPath+"SpriteButton_item", "button_item");
+            SetI18nBtn(mainScreenPath+"SpriteButton_movieReward", "button_moviereward");
+            SetI18nBtn(mainScreenPath+"SpriteButton_charaLibs", "button_pict");
+            SetI18nBtn(mainScreenPath+"SpriteButton_serialInput", "button_serialcode");
+            SetI18nBtn(mainScreenPath+"SpriteButton_share", "button_share");
 
-            SetI18nBtn(T2+"SpriteButton_backToHome", "button_back");
-            SetI18nBtn(T2+"SpriteButton_current", "button_currentmutant");
-            SetI18nBtn(T2+"SpriteButton_news", "button_news");
-            SetI18nBtn(T2+"SpriteButton_next", "button_next");
-            SetI18nBtn(T2+"SpriteButton_prev", "button_prev");
-            SetI18nBtn(T2+"SpriteButton_reset", "button_reset");
-            SetI18nBtn(T2+"SpriteButton_share", "button_share");
+            SetI18nBtn(libraryScreenPath+"SpriteButton_backToHome", "button_back");
+            SetI18nBtn(libraryScreenPath+"SpriteButton_current", "button_currentmutant");
+            SetI18nBtn(libraryScreenPath+"SpriteButton_news", "button_news");
+            SetI18nBtn(libraryScreenPath+"SpriteButton_next", "button_next");
+            SetI18nBtn(libraryScreenPath+"SpriteButton_prev", "button_prev");
+            SetI18nBtn(libraryScreenPath+"SpriteButton_reset", "button_reset");
+            SetI18nBtn(libraryScreenPath+"SpriteButton_share", "button_share");
 
             Start2();
         });
@@ -877,7 +877,7 @@ public class MainController : MyBehaviour {
 
         // In debug mode a bad line throws and stops the parse. Otherwise it is logged, reported to
         // analytics with the whole body, and skipped.
-        Action<string> raise0 = line => {
+        Action<string> raiseInvalidLine = line => {
             var msg = "GetServerSideDefs() : 不正な書式です。\nline=" + line;
             if(debugMode){
                 throw new UnityException(msg);
@@ -912,13 +912,13 @@ public class MainController : MyBehaviour {
             if(trimmed == string.Empty) continue;
 
             if(trimmed.IndexOf(":") == -1){
-                raise0(line);
+                raiseInvalidLine(line);
                 continue;
             }
             var words = trimmed.Split(':');
 
             if(words.Length != 2){
-                raise0(line);
+                raiseInvalidLine(line);
                 continue;
             }
 
@@ -934,7 +934,7 @@ public class MainController : MyBehaviour {
                         Find("MainCanvas/MainScreen/SpriteButton_movieReward").SetActive(true);
                     } else if(words[1].ToUpper() == "OFF"){
                     } else {
-                        raise0(line);
+                        raiseInvalidLine(line);
                         continue;
                     }
                     break;
@@ -943,7 +943,7 @@ public class MainController : MyBehaviour {
                         enableSocialConnectorReward = true;
                     } else if(words[1].ToUpper() == "OFF") {
                     } else {
-                        raise0(line);
+                        raiseInvalidLine(line);
                         continue;
                     }
                     break;
@@ -953,7 +953,7 @@ public class MainController : MyBehaviour {
                         Find("MainCanvas/MainScreen/SpriteButton_serialInput").SetActive(enableSerialCodeItem);
                     } else if(words[1].ToUpper() == "OFF"){
                     } else {
-                        raise0(line);
+                        raiseInvalidLine(line);
                         continue;
                     }
                     break;
@@ -982,7 +982,7 @@ public class MainController : MyBehaviour {
                             remoteItemSerials[words[1].ToUpper()] = words[0];
                         }
                     } else {
-                        raise0(line);
+                        raiseInvalidLine(line);
                     }
                     break;
             }
@@ -2024,11 +2024,11 @@ Debug.Log(string.Format("didFailToLoadRewardedVideo: {0} at location {1}", error
         }
 
         // （外部のみ）入力値のハッシュを大文字にして照合する
-        var tempSerialUpper = Utils.GetSHA256String(serialKeyIF.text).ToUpper();
+        var serialHashUpper = Utils.GetSHA256String(serialKeyIF.text).ToUpper();
 
         // 外部のものを探す
         foreach(var serial in remoteCoinSerials){
-            if(serial.Key == tempSerialUpper){
+            if(serial.Key == serialHashUpper){
                 serialKeyResultText.text = i18n.Get<string>("serialGetCoin").Replace("[coincount]", serial.Value.ToString());
                 saveData.usedSerials.Add(serialKeyIF.text);
                 StoreInventory.GiveItem("currency_my_coin", serial.Value);
@@ -2037,7 +2037,7 @@ Debug.Log(string.Format("didFailToLoadRewardedVideo: {0} at location {1}", error
             }
         }
         foreach(var serial in remoteItemSerials){
-            if(serial.Key == tempSerialUpper){
+            if(serial.Key == serialHashUpper){
                 // The value is "boost1" to "boost3", and index 5 is the item digit.
                 int i = int.Parse(serial.Value.Substring(5,1));
                 serialKeyResultText.text = i18n.Get<string>("serialGet").Replace("[itemname]", i18n.Get<string>("boostItemTitle"+i));
@@ -2116,8 +2116,7 @@ Debug.Log(string.Format("didFailToLoadRewardedVideo: {0} at location {1}", error
 
     public void TurnToFirstGameStatus(){
         ResetGameStateOnly();
-        Action onFinishLevelup;
-        onFinishLevelup = () => {
+        Action onFinishLevelup = () => {
             state = State.mainScreenImmediate;
         };
 
