@@ -70,8 +70,7 @@ public class DanmakuHelper
 			}catch(System.Exception e){
 				throw new UnityEngine.UnityException ("DanmakuHelper : 時間のfloatパースに失敗しました。secstr=" + secstr + "\n" + e.ToString());
 			}
-			var set = new ResultSetTemp(){ body = body, sec = sec};
-			return set;
+			return new ResultSetTemp(){ body = body, sec = sec};
 		};
 
 		List<List<float>> secs = new List<List<float>>();
@@ -81,7 +80,7 @@ public class DanmakuHelper
 		i = -1;
 		float prev = 0;
 		float next = -1;
-		int j = 0;
+		int untaggedCount = 0;
 		List<float> tmplist = new List<float>();
 		// The first line is skipped. Untagged lines between two tags get random start times from
 		// the earlier tag up to 0.1 s before the next, sorted. For tags at 2 and 5 with two lines
@@ -103,7 +102,7 @@ public class DanmakuHelper
 
 					next = rs.sec;
 
-					for(int k = 0;k < j;k++){
+					for(int k = 0;k < untaggedCount;k++){
 						tmplist.Add( UnityEngine.Random.Range(prev , next - 0.1f) );
 					}
 
@@ -111,21 +110,21 @@ public class DanmakuHelper
 					
 					secs.Add (tmplist);
 					tmplist = new List<float>();
-					j = 0;
+					untaggedCount = 0;
 					prev = next;
 			}else{
 					if(isLast){
 						throw new UnityEngine.UnityException ("DanmakuHelper : フォーマットエラーです。最後の要素にはsecタグが必ず必要です。");
 					}
-					j++;
+					untaggedCount++;
 				}
 			}
 		}
 
 		i = -1;
 
-		int sydx = 0;
-		int cmdx = 0;
+		int sectionIdx = 0;
+		int indexInSection = 0;
 		foreach(var line in lines){
 			i++;
 			var data = new ScrollText(Utils.CreateRTF2DInstance<MyBehaviour2DSpriteWithRectTransform>(textPrefab, textPlaceHolder));
@@ -135,8 +134,8 @@ public class DanmakuHelper
 				if( i == 0){
 					data.sec = 0;
 				}else{
-					data.sec = secs[sydx][cmdx];
-					cmdx++;
+					data.sec = secs[sectionIdx][indexInSection];
+					indexInSection++;
 				}
 				data.textComponent.text = line;
 			}else{
@@ -148,8 +147,8 @@ public class DanmakuHelper
 				data.sec = rs.sec;
 				data.textComponent.text = rs.body;
 
-				if(i != 0) sydx++; // the first pass opens no group for the first line
-				cmdx = 0;
+				if(i != 0) sectionIdx++; // the first pass opens no group for the first line
+				indexInSection = 0;
 			}
 
 			data.textComponent.font = font;

@@ -120,9 +120,9 @@ public class DanmakuText : StageSequenceWithFader {
 			// secタグ付きかどうか
 			if(line.IndexOf('[') != -1) {
 				// 新秒数作成
-				var parser = parseLineFunc(line);
+				var parsed = parseLineFunc(line);
 				// 秒数
-				lastTo = parser.sec;
+				lastTo = parsed.sec;
 				for(int i = 0; i < sectionCount; i++) {
 					// Lines without a tag get random, sorted start times between the previous tag
 					// and 0.1s before this one. For example, three lines between tags at 2 and 5
@@ -153,7 +153,7 @@ public class DanmakuText : StageSequenceWithFader {
 		// 初期化
 		idx = -1;
 		int sectionIdx = 0;
-		int sectionIdx2 = 0;
+		int indexInSection = 0;
 		foreach(string line in lineList) {
 			idx++;
 			// クソ汚い
@@ -166,25 +166,25 @@ public class DanmakuText : StageSequenceWithFader {
 				}
 				else {
 					// 最後は指定がないので、挿入できない↓
-					content.sec = arrangement[sectionIdx][sectionIdx2];
-					sectionIdx2++;
+					content.sec = arrangement[sectionIdx][indexInSection];
+					indexInSection++;
 				}
 				content.textComponent.text = line;
 			}
 			else {
 				// 秒数パース
-				var parser = parseLineFunc(line);
+				var parsed = parseLineFunc(line);
 				
 				// The first line always starts at 0, even if it is tagged with a different time.
-				if(idx == 0 && parser.sec != 0.0f) {
-					parser.sec = 0.0f;
+				if(idx == 0 && parsed.sec != 0.0f) {
+					parsed.sec = 0.0f;
 				}
-				content.sec = parser.sec;
-				content.textComponent.text = parser.body;
+				content.sec = parsed.sec;
+				content.textComponent.text = parsed.body;
 				
 				// セクション++
 				if(idx != 0) sectionIdx++; // the first pass opens no section for the first line
-				sectionIdx2 = 0;
+				indexInSection = 0;
 			}
 
 			if(font != null) {
@@ -266,12 +266,12 @@ public class DanmakuText : StageSequenceWithFader {
 			
 			// 挙動開始座標は画面の右端から
 			// 実際の秒数
-			float charaSec = nowSec - content.sec;
-			float symboLeftPos = -400.0f - (content.width * 0.5f);
+			float elapsedSec = nowSec - content.sec;
+			float endPos = -400.0f - (content.width * 0.5f);
 			// Each line enters with its left edge at startPos and is hidden once its right edge
 			// passes -400.
-			go.x = startPos + (content.width * 0.5f) - (charaSec * scrollSpeed);
-			if(go.x < symboLeftPos) {
+			go.x = startPos + (content.width * 0.5f) - (elapsedSec * scrollSpeed);
+			if(go.x < endPos) {
 				go.gameObject.SetActive(false);
 				continue;
 			}

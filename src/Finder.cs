@@ -37,7 +37,7 @@ public class Finder {
 			}
 		}
 		if (componentCaches [path] is T) {
-			return (T)(object)componentCaches [path];
+			return (T)componentCaches [path];
 		}
 		else {
 			return Find (path).GetComponent<T> ();

@@ -35,20 +35,20 @@ public class StaffRoll : StageSequenceWithFader {
 		foreach(string line in lineList) {
 			idx++;
 
-			var text = Utils.CreateRTF2DInstance<MyBehaviour2DSpriteWithRectTransform>(textPrefab, textPlaceHolder);
-			text.transform.localPosition = Vector3.zero;
-			text.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+			var textObj = Utils.CreateRTF2DInstance<MyBehaviour2DSpriteWithRectTransform>(textPrefab, textPlaceHolder);
+			textObj.transform.localPosition = Vector3.zero;
+			textObj.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
 			
-			Text content = text.GetComponent<Text>();
-			content.text = line;
+			Text textUI = textObj.GetComponent<Text>();
+			textUI.text = line;
 			
 			if(font != null) {
-				content.font = font;
+				textUI.font = font;
 			}
-			content.fontSize = fontSize;
-			content.color = new Color(fontColor.r, fontColor.g, fontColor.b, 0.0f);;
+			textUI.fontSize = fontSize;
+			textUI.color = new Color(fontColor.r, fontColor.g, fontColor.b, 0.0f);;
 
-			textObjs.Add(text);
+			textObjs.Add(textObj);
 		}
 
 		this.InitComplete(null);
@@ -108,8 +108,8 @@ public class StaffRoll : StageSequenceWithFader {
 		var doneYpos = toYpos;
 		
 		foreach(var text in textObjs) {
-			float y = (i * lineHeight);
-			text.y = fromYpos + (nowSec * scrollSpeed) - y;
+			float indexOffset = (i * lineHeight);
+			text.y = fromYpos + (nowSec * scrollSpeed) - indexOffset;
 			
 			// フェードを減らすため、フェード設定する
 			float alpha = 1.0f;

@@ -50,9 +50,9 @@ public partial class I18n {
     public static Dictionary<SystemLanguage, Dictionary<string, object>> dict = new Dictionary<SystemLanguage, Dictionary<string, object>>();
     public static bool ExistSettingFile(){
         string path = Application.dataPath + "/" + "Resources/" + I18n.filename;
-        var b =  System.IO.File.Exists(path);
-        log("I18n.ExistSettingFile() : ファイルの有無=" + b + " path=" + path);
-        return b;
+        var exists =  System.IO.File.Exists(path);
+        log("I18n.ExistSettingFile() : ファイルの有無=" + exists + " path=" + path);
+        return exists;
     }
     // Coroutine開始用
     private void Load(MonoBehaviour parent, System.Action onFinish = null){
@@ -63,7 +63,7 @@ public partial class I18n {
         log("Get : key=" + key);
 
         // キーが実在して、実在するキーの値が空"じゃない"なら
-        if(dict.ContainsKey(currentLang) && dict[currentLang].ContainsKey(key) && check(dict[currentLang][key])){
+        if(dict.ContainsKey(currentLang) && dict[currentLang].ContainsKey(key) && hasValue(dict[currentLang][key])){
             // The cast throws if the stored type differs, for example Get<Sprite> on a string
             // entry.
             return (T)dict[currentLang][key];       // 実在するかつ空じゃない値を代入
@@ -78,7 +78,7 @@ public partial class I18n {
     /// Null and empty strings count as absent; any other non-null value, such as a Sprite, counts
     /// as present.
     /// </summary>
-    private bool check(object obj){
+    private bool hasValue(object obj){
         if(obj == null){
             return false;
         }
