@@ -55,7 +55,7 @@ public class Chara : CharaBehaviour, IPointerDownHandler
 
 	public Color color = Color.white;
 
-	#region esur
+	#region スプライト
 
 
 	public int walkAnimationDuration = 0;

@@ -251,23 +251,22 @@ public class CharaUp : StageSequenceWithFader {
     }
     // キャラブラー
     public void CharaUpBlurUpdate(object obj) {
-		var num = (float)obj;
+		var progress = (float)obj;
 		
 		if(this.charaUpState == CharaUpState.clickwait) {
 			// 既に止めてるのでスルー
 			return;
 		}
 		
-		this.imageAnim.alpha = num;
+		this.imageAnim.alpha = progress;
 		float xPos = 0.0f;
 		float yPos = 0.0f;
-		// angle goes from 1 to 0 as alpha rises, so the shake narrows; with blurSize 300×30 it
+		// shakeScale goes from 1 to 0 as alpha rises, so the shake narrows; with blurSize 300×30 it
 		// starts at ±150×±15 and ends at 0.
-		float angle = 1.0f - num;
-		Vector2 blurSize1 = new Vector2(this.blurSize.x, this.blurSize.y);
-		Vector2 blurSize2 = blurSize1 / 2.0f;
-		xPos = Random.Range(-blurSize2.x * angle, blurSize2.x * angle);
-		yPos = Random.Range(-blurSize2.y * angle, blurSize2.y * angle);
+		float shakeScale = 1.0f - progress;
+		Vector2 halfBlurSize = this.blurSize / 2.0f;
+		xPos = Random.Range(-halfBlurSize.x * shakeScale, halfBlurSize.x * shakeScale);
+		yPos = Random.Range(-halfBlurSize.y * shakeScale, halfBlurSize.y * shakeScale);
 		imageAnimRTF.localPosition = new Vector3(xPos, yPos, 0.0f);
     }
     public void CharaUpBlurComplete() {

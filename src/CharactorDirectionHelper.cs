@@ -210,13 +210,13 @@ public class CharactorDirectionHelper
 	{
 		// Angle from pos1 to pos2: 0 points along +x and counterclockwise is positive, so pos2
 		// straight above gives 90.
-		float _x1 = pos2.x - pos1.x;
-		float _z1 = pos2.y - pos1.y;
-		float theta1 = Mathf.Atan2 (_z1, _x1);
-		float Deg1 = theta1 * Mathf.Rad2Deg;
-		latestDegree = Deg1;
+		float dx = pos2.x - pos1.x;
+		float dy = pos2.y - pos1.y;
+		float radian = Mathf.Atan2 (dy, dx);
+		float degree = radian * Mathf.Rad2Deg;
+		latestDegree = degree;
 		
-		return Deg1;
+		return degree;
 	}
 	
 

@@ -105,10 +105,10 @@ public class LibraryScreenController : MyBehaviour {
 		}
 
 		// mutantLevels is 0-based while levels start at 1.
-		Mutant t = mc.mutantLevels [libraryViewLevel - 1];
+		Mutant mutant = mc.mutantLevels [libraryViewLevel - 1];
 
 		RectTransform rectTransform = mutantAnim.gameObject.GetComponent<RectTransform> ();
-		rectTransform.localScale = new Vector3 (t.size.x * 2, t.size.y * 2, 1);
+		rectTransform.localScale = new Vector3 (mutant.size.x * 2, mutant.size.y * 2, 1);
 
 		// A background is replaced only when a non-null sprite exists for this level; otherwise
 		// the previous one remains.
@@ -118,28 +118,28 @@ public class LibraryScreenController : MyBehaviour {
 			Find<SpriteRenderer> ("back_lib").sprite = alternativeBackgrounds [libraryViewLevel - 1];
 		}
 
-		if (t.alternativeImage == null) {
+		if (mutant.alternativeImage == null) {
 			mutantAnim.gameObject.SetActive(true);
 			alternativeImage.gameObject.SetActive (false);
-			mutantAnim.sprites = t.walkLeftSprites;
+			mutantAnim.sprites = mutant.walkLeftSprites;
 			// Duration is in 60 fps frames; 30 gives 0.5 seconds per sprite.
-			mutantAnim.intervalSec = 1f / 60f * t.walkAnimationDuration;
-			mutantAnim.image.color=new Color (t.color.r, t.color.g, t.color.b, 1);
+			mutantAnim.intervalSec = 1f / 60f * mutant.walkAnimationDuration;
+			mutantAnim.image.color=new Color (mutant.color.r, mutant.color.g, mutant.color.b, 1);
 			mutantAnim.Play ();
 		} else {
 			mutantAnim.gameObject.SetActive(false);
 			alternativeImage.gameObject.SetActive (true);
-			alternativeImage.sprite = t.alternativeImage;
-			alternativeImage.transform.localScale = new Vector3 (t.alternativeImageSize.x, t.alternativeImageSize.y, 1);
+			alternativeImage.sprite = mutant.alternativeImage;
+			alternativeImage.transform.localScale = new Vector3 (mutant.alternativeImageSize.x, mutant.alternativeImageSize.y, 1);
 		}
 
 		charaStatus.text = charaStatus.GetComponent<i18nText> ().GetCurrentLangDefaultText ()
 			.Replace("[level]", libraryViewLevel.ToString())
-			.Replace("[strength]", t.libStrength.ToString())
-			.Replace("[length]", t.libLength.ToString())
-			.Replace("[weight]", t.libWeight.ToString());
+			.Replace("[strength]", mutant.libStrength.ToString())
+			.Replace("[length]", mutant.libLength.ToString())
+			.Replace("[weight]", mutant.libWeight.ToString());
 		aboutChara.text = aboutChara.GetComponent<i18nText> ().GetCurrentLangDefaultText ()
-			.Replace("[detail]", t.gameObject.GetComponent<Text>().text);
+			.Replace("[detail]", mutant.gameObject.GetComponent<Text>().text);
 		aboutChara.gameObject.transform.parent.GetComponent<ScrollRect> ().verticalNormalizedPosition = 1;
 
 		StartCoroutine (MyLateUpdate ());

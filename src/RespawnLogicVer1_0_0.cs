@@ -63,10 +63,10 @@ public class RespawnLogicVer1_0_0 : RespawnLogic {
   /// returns, never below 0, and 0 when none waits.
   /// </summary>
   public static float GetNextFullCharaSec( List<Chara> charas, int respawnCount, int maxCharactor, float respawnSec, float firstRespawnIntervalSec ) {
-    bool fullCharasNow = ( respawnCount <= maxCharactor );
-    if ( fullCharasNow ) {
-      int findWaitCount = maxCharactor - respawnCount;
-      return( findWaitCount * firstRespawnIntervalSec );
+    bool firstPhase = ( respawnCount <= maxCharactor );
+    if ( firstPhase ) {
+      int missingCount = maxCharactor - respawnCount;
+      return( missingCount * firstRespawnIntervalSec );
     } else {
       long latestDeflateUnixtime = -1;
 

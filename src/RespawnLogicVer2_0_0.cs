@@ -89,13 +89,13 @@ public class RespawnLogicVer2_0_0 : RespawnLogic {
   }
 
   private int GetCurrentExistCountByBaseTime() {
-    int fillSec = 0;
+    int boostSec = 0;
     if ( boostStartUnixtime != -1 ) {
       // Boosted seconds are multiplied by the integer-truncated ratio and added to the elapsed
       // time. 30 s of boost at ratio 3 adds 90.
-      fillSec = (int)( Utils.GetUnixTime() - boostStartUnixtime ) * (int)mainController.currentBoostRatio;
+      boostSec = (int)( Utils.GetUnixTime() - boostStartUnixtime ) * (int)mainController.currentBoostRatio;
     }
-    return GetCurrentExistCountByElapsedTime( elapseSums, (int)( Utils.GetUnixTime() - respawnBaseTime ) + fillSec );
+    return GetCurrentExistCountByElapsedTime( elapseSums, (int)( Utils.GetUnixTime() - respawnBaseTime ) + boostSec );
   }
 
   /// <summary>
