@@ -89,22 +89,22 @@ public class MainSaveData : PartialStore {
 			uuid = System.Guid.NewGuid().ToString();
 		}
 		launchCount = store.GetInt("launchCount");
-		int seedValue = store.GetInt("experience_encvalue");
+		int encValue = store.GetInt("experience_encvalue");
 		// A stored 0 means the key was absent, so the freshly seeded XorInt holding 0 is kept.
-		if(seedValue != 0){
-			experience.encvalue = seedValue;
+		if(encValue != 0){
+			experience.encvalue = encValue;
 		}
-		seedValue = store.GetInt("point_encvalue");
-		if(seedValue != 0){
-			point.encvalue = seedValue;
+		encValue = store.GetInt("point_encvalue");
+		if(encValue != 0){
+			point.encvalue = encValue;
 		}
-		seedValue = store.GetInt("dailyBonusContinuousDays_encvalue");
-		if(seedValue != 0){
-			dailyBonusContinuousDays.encvalue = seedValue;
+		encValue = store.GetInt("dailyBonusContinuousDays_encvalue");
+		if(encValue != 0){
+			dailyBonusContinuousDays.encvalue = encValue;
 		}
-		seedValue = store.GetInt("dailyBonusLastRewardedYmdInt_encvalue");
-		if(seedValue != 0){
-			dailyBonusLastRewardedYmdInt.encvalue = seedValue;
+		encValue = store.GetInt("dailyBonusLastRewardedYmdInt_encvalue");
+		if(encValue != 0){
+			dailyBonusLastRewardedYmdInt.encvalue = encValue;
 		}
 		// interstitialExp is read into the ad manager, not into this class's field of the same
 		// name.

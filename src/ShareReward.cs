@@ -122,13 +122,13 @@ public class ShareReward : SaveDataManager.PartialStore {
     } else {
       // Seconds left = interval + last share time − now. With an 86400 s interval and a share 3600
       // s ago, 82800 are left.
-      long iv = ( setting.socialConnectRewardInterval + latestShareUnixTime ) - Utils.GetUnixTime();
+      long secondsLeft = ( setting.socialConnectRewardInterval + latestShareUnixTime ) - Utils.GetUnixTime();
       SystemLanguage lang = Application.systemLanguage;
       if ( mainController.debugMode ) {
         lang = mainController.debugLanguage;
       }
       //"あと[left]、シェアできるようになるよ"
-      shareLeftText.text = i18nText_wait.GetCurrentLangDefaultText().Replace("[left]", Utils.GetTimeHumaniseStr( (int)iv, null, lang ) );
+      shareLeftText.text = i18nText_wait.GetCurrentLangDefaultText().Replace("[left]", Utils.GetTimeHumaniseStr( (int)secondsLeft, null, lang ) );
       yield return new WaitForSeconds( 1 );
       StartCoroutine( SharePanelSecondUpdater() );
     }
